@@ -135,7 +135,7 @@ public class GameActivity : SingletonMonoBehaviour<GameActivity>
 			WebView.SetVisibility(false);
 		}
 
-		if(int.Parse(Util.getOSVersion()) >= 21) {
+		if(int.Parse(Util.getOSVersion(true)) >= 21) {
 			AndroidBarMan.navigationBarState = AndroidBarMan.States.Hidden;
 		}
 
@@ -148,7 +148,7 @@ public class GameActivity : SingletonMonoBehaviour<GameActivity>
 			if (SingletonMonoBehaviour<TitleActivity>.instance != null) {
 				DestroyImmediate(SingletonMonoBehaviour<TitleActivity>.instance.gameObject);
 			}
-			if(int.Parse(Util.getOSVersion()) >= 21) {
+			if(int.Parse(Util.getOSVersion(true)) >= 21) {
 				AndroidBarMan.navigationBarState = AndroidBarMan.States.Visible;
 			}
 		};
@@ -203,7 +203,7 @@ public class GameActivity : SingletonMonoBehaviour<GameActivity>
 
 		WebView.SetVisibility(true);
 		WebView.SetMargins(0, Screen.height, 0, 0);
-		if (int.Parse(Util.getOSVersion()) >= 19) {
+		if (int.Parse(Util.getOSVersion(true)) >= 19) {
 			WebView.SetHardwareAccelerated(true);
 		}
 
@@ -305,7 +305,7 @@ public class GameActivity : SingletonMonoBehaviour<GameActivity>
 
 		if (WebView != null) {
 			WebView.SetVisibility(false);
-			if (int.Parse(Util.getOSVersion()) >= 19) {
+			if (int.Parse(Util.getOSVersion(true)) >= 19) {
 				WebView.SetHardwareAccelerated(false);
 			}
 			Destroy(WebView);
@@ -449,6 +449,7 @@ public class GameActivity : SingletonMonoBehaviour<GameActivity>
 				switch (JsonDataExtensions.GetString(json, "url", string.Empty))
 				{
 				case "PaymentReceiptClear":
+					IAPManager.instance.DebugReceiptClear();
 					break;
 
 				default:
@@ -533,7 +534,7 @@ public class GameActivity : SingletonMonoBehaviour<GameActivity>
 			break;
 
 		case "dispAcceleration":
-			if (int.Parse(Util.getOSVersion()) < 19)
+			if (int.Parse(Util.getOSVersion(true)) < 19)
 			{
 				bool flag = JsonDataExtensions.GetBoolInt(json, "sw", false);
 				WebView.SetHardwareAccelerated(flag);

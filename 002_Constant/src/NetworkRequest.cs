@@ -132,6 +132,7 @@ public class NetworkRequest : MonoBehaviour
 
     void Awake ()
     {
+        Util.Init ();
     }
 
     void Update ()

@@ -138,7 +138,7 @@ namespace UnityEngine.UI {
 			}
 	    }
 	    
-		void OnBeginDrag(PointerEventData eventData) {
+		public override void OnBeginDrag(PointerEventData eventData) {
 			base.OnBeginDrag(eventData);
 			
 			if(isEnableScrollControl) {
