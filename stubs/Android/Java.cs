@@ -102,12 +102,12 @@ namespace android.os
 	public static class Build
 	{
 		public static string MANUFACTURER = "Google";
-		public static string MODEL = "Pixel 7";
+		public static string MODEL = "Pixel 2";
 
 		public static class VERSION
 		{
-			public static string RELEASE = "13";
-			public static int SDK_INT = 33;
+			public static string RELEASE = "8.1.0";
+			public static int SDK_INT = 27;
 		}
 	}
 }
