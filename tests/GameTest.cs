@@ -37,6 +37,7 @@ public abstract class GameTest : IDisposable
 		UnityEngine.Purchasing.StoreStandIn.available = true;
 		jp.bradefen.GCM.GCMMain.playServices = "true";
 		server.Dispose();
+		Directory.Delete(android.app.Activity.dataDir, true);
 	}
 
 	/// <summary>Sets the server's answer for an API and gives back the one it had.</summary>

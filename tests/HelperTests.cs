@@ -17,6 +17,24 @@ public class HelperTests : GameTest
 		return child;
 	}
 
+	/// <summary>The indicator as the scene holds it; call inside Engine.Load.</summary>
+	static IndicatorManager Indicator(params Sprite[] sprites)
+	{
+		var indicator = new GameObject("IndicatorManager");
+		var manager = indicator.AddComponent<IndicatorManager>();
+		Engine.SetField(manager, "maskObj", Child("Mask", indicator));
+		Engine.SetField(manager, "imgLoadIcon", indicator.AddComponent<Image>());
+		Engine.SetField(manager, "sprLoadIcon", sprites);
+		return manager;
+	}
+
+	static void TouchDown()
+	{
+		Input.touches = new[] { new Touch { phase = TouchPhase.Began } };
+		Wait(0.05f);
+		Input.touches = new Touch[0];
+	}
+
 	[Fact]
 	public void JsonDataExtensions()
 	{
@@ -122,11 +140,7 @@ public class HelperTests : GameTest
 	{
 		ScrollRectExt scroll = null;
 		Engine.Load(() => {
-			var indicator = new GameObject("IndicatorManager");
-			var manager = indicator.AddComponent<IndicatorManager>();
-			Engine.SetField(manager, "maskObj", Child("Mask", indicator));
-			Engine.SetField(manager, "imgLoadIcon", indicator.AddComponent<Image>());
-			Engine.SetField(manager, "sprLoadIcon", new[] { new Sprite(), new Sprite() });
+			Indicator(new Sprite());
 			scroll = new GameObject("List", typeof(RectTransform)).AddComponent<ScrollRectExt>();
 		});
 		Wait(0.1f);
@@ -191,15 +205,11 @@ public class HelperTests : GameTest
 		Assert.True(scroll.IsEnableClick());
 		scroll.velocity = new Vector2(0, 50);
 		Wait(0.05f);
-		Input.touches = new[] { new Touch { phase = TouchPhase.Began } };
-		Wait(0.05f);
-		Input.touches = new Touch[0];
+		TouchDown();
 		Assert.False(scroll.IsEnableClick());
 		scroll.velocity = new Vector2(0, 0);
 		Wait(0.05f);
-		Input.touches = new[] { new Touch { phase = TouchPhase.Began } };
-		Wait(0.05f);
-		Input.touches = new Touch[0];
+		TouchDown();
 		Assert.True(scroll.IsEnableClick());
 		((IBeginDragHandler)scroll).OnBeginDrag(new PointerEventData());
 		Assert.False(scroll.IsEnableClick());
@@ -209,22 +219,18 @@ public class HelperTests : GameTest
 	public void BadgeAndIndicator()
 	{
 		Badge badge = null;
-		GameObject badgeBase = null, mask = null;
-		Image icon = null;
+		GameObject badgeBase = null;
+		IndicatorManager manager = null;
 		Engine.Load(() => {
 			var root = new GameObject("Badge", typeof(RectTransform));
 			badgeBase = Child("BadgeBase", root);
 			badge = root.AddComponent<Badge>();
 			Engine.SetField(badge, "badgeBase", badgeBase);
 			Engine.SetField(badge, "badgeText", Child("Text", badgeBase).AddComponent<Text>());
-			var indicator = new GameObject("IndicatorManager");
-			mask = Child("Mask", indicator);
-			icon = indicator.AddComponent<Image>();
-			var manager = indicator.AddComponent<IndicatorManager>();
-			Engine.SetField(manager, "maskObj", mask);
-			Engine.SetField(manager, "imgLoadIcon", icon);
-			Engine.SetField(manager, "sprLoadIcon", new[] { new Sprite { name = "0" }, new Sprite { name = "1" }, new Sprite { name = "2" } });
+			manager = Indicator(new Sprite { name = "0" }, new Sprite { name = "1" }, new Sprite { name = "2" });
 		});
+		GameObject mask = manager.transform.Find("Mask").gameObject;
+		Image icon = manager.GetComponent<Image>();
 
 		Assert.False(badgeBase.activeSelf);
 		badge.Count = 5;

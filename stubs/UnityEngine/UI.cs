@@ -77,16 +77,6 @@ namespace UnityEngine.EventSystems
 	{
 		void OnBeginDrag(PointerEventData eventData);
 	}
-
-	public interface IEndDragHandler : IEventSystemHandler
-	{
-		void OnEndDrag(PointerEventData eventData);
-	}
-
-	public interface IPointerClickHandler : IEventSystemHandler
-	{
-		void OnPointerClick(PointerEventData eventData);
-	}
 }
 
 namespace UnityEngine.UI
@@ -102,7 +92,7 @@ namespace UnityEngine.UI
 		public string text = string.Empty;
 	}
 
-	public class Button : Behaviour, IPointerClickHandler
+	public class Button : Behaviour
 	{
 		public UnityEvent onClick = new UnityEvent();
 		public bool interactable = true;
@@ -115,7 +105,7 @@ namespace UnityEngine.UI
 	}
 
 	/// <summary>Moving content is left to the host; a change of its position is reported through onValueChanged.</summary>
-	public class ScrollRect : Behaviour, IBeginDragHandler, IEndDragHandler
+	public class ScrollRect : Behaviour, IBeginDragHandler
 	{
 		public RectTransform content;
 		public Vector2 velocity;
