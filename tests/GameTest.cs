@@ -32,12 +32,14 @@ public abstract class GameTest : IDisposable
 
 	public void Dispose()
 	{
+		bool failed = Saw("exception:");
 		Engine.Reset();
 		UnityEngine.Purchasing.StoreStandIn.PayForTests(false);
 		UnityEngine.Purchasing.StoreStandIn.available = true;
 		jp.bradefen.GCM.GCMMain.playServices = "true";
 		server.Dispose();
 		Directory.Delete(android.app.Activity.dataDir, true);
+		Assert.False(failed, "a script threw");
 	}
 
 	/// <summary>Sets the server's answer for an API and gives back the one it had.</summary>
