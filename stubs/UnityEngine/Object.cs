@@ -29,7 +29,6 @@ namespace UnityEngine
 		{
 			GameObject source = original is Component c ? c.gameObject : (GameObject)(Object)original;
 			GameObject clone = Engine.Clone(source);
-			clone.name = source.name + "(Clone)";
 			if (original is Component) return (T)(Object)clone.GetComponent(original.GetType());
 			return (T)(Object)clone;
 		}
