@@ -51,7 +51,7 @@ public static class GameScene
 		});
 	}
 
-	static GameObject Child(string name, GameObject parent, params Type[] components)
+	public static GameObject Child(string name, GameObject parent, params Type[] components)
 	{
 		var child = new GameObject(name, components);
 		child.transform.SetParent(parent.transform, false);

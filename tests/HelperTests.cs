@@ -10,12 +10,7 @@ using Xunit;
 
 public class HelperTests : GameTest
 {
-	static GameObject Child(string name, GameObject parent)
-	{
-		var child = new GameObject(name, typeof(RectTransform));
-		child.transform.SetParent(parent.transform);
-		return child;
-	}
+	static GameObject Child(string name, GameObject parent) { return GameScene.Child(name, parent, typeof(RectTransform)); }
 
 	/// <summary>The indicator as the scene holds it; call inside Engine.Load.</summary>
 	static IndicatorManager Indicator(params Sprite[] sprites)
