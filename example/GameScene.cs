@@ -91,6 +91,9 @@ public static class GameScene
 		var close = Child("CloseButton", shop, typeof(RectTransform), typeof(Button));
 		Child("Text", close, typeof(RectTransform), typeof(Text)).GetComponent<Text>().text = "閉じる";
 		close.GetComponent<Button>().onClick.AddPersistentListener(activity, "OnClickClose");
+		var law = Child("LawButton", shop, typeof(RectTransform), typeof(Button));
+		Child("Text", law, typeof(RectTransform), typeof(Text)).GetComponent<Text>().text = "特定商取引法に基づく表記";
+		law.GetComponent<Button>().onClick.AddPersistentListener(activity, "OnClickLaw");
 
 		var item = Engine.Asset("Item", typeof(RectTransform), typeof(Button));
 		item.GetComponent<RectTransform>().sizeDelta = new Vector2(600, 120);

@@ -125,7 +125,7 @@ public class DeviceTests : GameTest
 		android.content.res.Resources.smallestScreenWidthDp = 600;
 		Assert.True(Util.isTablet());
 		Assert.Equal(2.625f, Util.getScreenScale());
-		Assert.Equal("jp.co.calrato.girlsfootball", Util.getPackageName());
+		Assert.Equal(Config.RELEASE.BUNDLE_ID_A, Util.getPackageName());
 		Assert.True(Directory.Exists(Util.getFilesPath()) && Directory.Exists(Util.getCachePath()));
 		Assert.Null(Util.getPushNotificationData());
 		android.app.Activity.intent.extras["mid"] = "42";

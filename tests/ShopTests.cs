@@ -50,6 +50,12 @@ public class ShopTests : GameTest
 		Assert.Null(PurchaseActivity.instance);
 		Assert.True(WebView.visibility);
 		Assert.Equal("https://game.example/gacha", WebView.GetUrl());
+
+		OpenShop();
+		Click("ActivityPurchase/LawButton");
+		Assert.Null(PurchaseActivity.instance);
+		Assert.True(WebView.visibility);
+		Assert.Equal("https://game.example/law", WebView.GetUrl());
 	}
 
 	[Fact]

@@ -58,6 +58,11 @@ public class PurchaseActivity : SingletonMonoBehaviour<PurchaseActivity> {
 		});
 	}
 
+	/// <summary>特定商取引法に基づく表記ボタン</summary>
+	public void OnClickLaw() {
+		GameActivity.instance.OnClickWebViewButton(100);
+	}
+
 	/// <summary>商品一覧. 課金の初期化が終わるまで待つ</summary>
 	IEnumerator jobList() {
 		yield return new WaitUntil(() => { return IAPManager.instance.initResult == IAPManager.InitResult.END; });
