@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using com.jinkyosha.nativedialog;
@@ -151,6 +152,11 @@ public class DeviceTests : GameTest
 	public void UserDataIsKeptPerServerName()
 	{
 		Util.Init();
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		float brightness = UserManager.getBrightness();
+		CultureInfo.CurrentCulture = culture;
+		Assert.Equal(0.5f, brightness);
 		UserManager.setUUID("u-release", "RELEASE");
 		UserManager.generateUUID("STAGING");
 		UserManager.setPushToken("push");

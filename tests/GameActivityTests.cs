@@ -50,6 +50,7 @@ public class GameActivityTests : GameTest
 		var badge = GameObject.Find("Footer/Button2/Badge/BadgeBase");
 		Assert.Null(badge);
 
+		Page("not json");
 		Page("{\"cmd\":\"dispFooter\",\"sw\":1}");
 		Page("{\"cmd\":\"footerBadge\",\"id\":2,\"cnt\":3}");
 		Assert.Equal("3", GameObject.Find("Footer/Button2/Badge/BadgeBase/Text").GetComponent<Text>().text);

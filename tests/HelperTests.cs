@@ -46,9 +46,11 @@ public class HelperTests : GameTest
 		Assert.True(json.GetBoolInt("b", false, true));
 		Assert.True(json.GetBoolean("b"));
 		Assert.True(json.GetBoolean("one", false, true));
+		Assert.True(json.GetBoolean("nul", true));
 		Assert.Equal(new List<int> { 1, 2 }, json.GetIntArray("arr"));
 		Assert.Null(json.GetIntArray("bad"));
 		Assert.Empty(json.GetIntArray("missing"));
+		Assert.Empty(json.GetIntArray("nul"));
 	}
 
 	[Fact]

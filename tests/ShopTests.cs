@@ -38,6 +38,7 @@ public class ShopTests : GameTest
 		Until(() => Saw("dialog: 購入エラー / 購入処理中にエラーが発生しました アプリを再起動し再度お試しください"));
 		Assert.True(Saw("store: coin_100 not paid"));
 		Assert.Equal(Result.FAILURE, IAPManager.instance.buyResult);
+		Assert.True(IAPManager.instance.isError);
 		com.jinkyosha.nativedialog.NativeDialog.Press(0);
 
 		Click("ActivityPurchase/CloseButton");

@@ -242,10 +242,9 @@ public class ApiConnection: CustomYieldInstruction, IDisposable
 				}
 			}
 
-			// When no server error was parsed, emptying text makes the general branch show the
-			// fixed retry message instead of the raw text.
-			if(m_ErrorMessage != null && 
-			   m_ErrorMessage.IndexOf("UnknownHostException") >= 0) 
+			// When the text tells that the host could not be resolved, emptying it makes the general
+			// branch show the fixed retry message instead of the raw text.
+			if(((string)text).IndexOf("UnknownHostException") >= 0) 
 			{
 				text.Length = 0;
 			}

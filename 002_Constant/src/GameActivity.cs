@@ -342,7 +342,7 @@ public class GameActivity : SingletonMonoBehaviour<GameActivity>
 	{
 		if (gameObject.activeSelf == false) { return; }
 		if (WebView == null) { return; }
-		if (DoubleClick.Is()  &&  IndicatorManager.isDisp == false) { return; }
+		if (DoubleClick.Is()  ||  IndicatorManager.isDisp) { return; }
 
 		DoubleClick.Clear(-1.0f);
 
@@ -430,7 +430,12 @@ public class GameActivity : SingletonMonoBehaviour<GameActivity>
 		msg = WWW.UnEscapeURL(msg);
 
 		// Json解析
-		JsonData json = JsonMapper.ToObject(msg);
+		JsonData json;
+		try {
+			json = JsonMapper.ToObject(msg);
+		} catch (JsonException) {
+			return;
+		}
 		string cmd = JsonDataExtensions.GetString(json, "cmd", string.Empty);
 
 		switch (cmd)

@@ -327,6 +327,9 @@ public class IAPManager : SingletonMonoBehaviour<IAPManager>, IStoreListener {
 					}
 				}
 			}
+			else {
+				this.isError = true;
+			}
 		}
 		
 		if (isError) {
@@ -484,6 +487,7 @@ public class IAPManager : SingletonMonoBehaviour<IAPManager>, IStoreListener {
 			signature = (string)payload["signature"];
 		}
 		catch (Exception e) {
+			buyResult = BuyResult.FAILURE;
 			isError = true;
 		}
 

@@ -69,9 +69,9 @@ public static class JsonDataExtensions
 	/// <returns>取り出した値のリスト</returns>
 	public static List<int> GetIntArray(this JsonData json,string key,List<int> def=null,List<int> err=null)
 	{
-		if (json.Contains (key) == false)
+		if (json.Contains (key) == false || json[key] == null)
 		{
-			// A missing key never gives null: the result is def or a new empty list.
+			// A missing key or a null value never gives null: the result is def or a new empty list.
 			return def ?? (new List<int>());
 		}
 		
@@ -131,7 +131,7 @@ public static class JsonDataExtensions
 	/// <returns>取り出した値</returns>
 	public static bool GetBoolean(this JsonData json, string key, bool def = false, bool err = false)
 	{
-		if (json.Contains (key) == false)
+		if (json.Contains (key) == false || json[key] == null)
 		{
 			return def;
 		}

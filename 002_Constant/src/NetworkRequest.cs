@@ -137,7 +137,7 @@ public class NetworkRequest : MonoBehaviour
 
     void Update ()
     {
-        if (m_IsErrorDialog) {
+        if (this != Api || m_IsErrorDialog) {
             return;
         }
 
@@ -200,7 +200,9 @@ public class NetworkRequest : MonoBehaviour
                         "通信エラー",
                         "しばらく経ってからお試し頂くか\nアプリを再起動してください。",
                         "OK", null, null, delegate(int no) {
-                        RecreateRequest (false, _ActiveDesc);
+                        if (!_ActiveDesc.m_Disposed) {
+                            RecreateRequest (false, _ActiveDesc);
+                        }
 
                         m_RetryCount    = 0;
                         m_IsErrorDialog = false;
@@ -279,18 +281,16 @@ public class NetworkRequest : MonoBehaviour
 
         string url = string.Empty;
 
-        if (_ReplaceWWW == false) {
-            if (desc.m_Scheme == SCHEME.HTTP) {
-                url = "http://";
-            } else if (desc.m_Scheme == SCHEME.HTTPS) {
-                url = "https://";
-            }
+        if (desc.m_Scheme == SCHEME.HTTP) {
+            url = "http://";
+        } else if (desc.m_Scheme == SCHEME.HTTPS) {
+            url = "https://";
+        }
 
-            url = url + "api.game.example/" + desc.m_Url;
-            
-            if (desc.m_Result == RESULT.JSON) {
-                AddParams (desc);
-            }
+        url = url + "api.game.example/" + desc.m_Url;
+
+        if (_ReplaceWWW == false && desc.m_Result == RESULT.JSON) {
+            AddParams (desc);
         }
 
         string queryString_str = ToQueryString (desc.m_Params);
@@ -314,10 +314,14 @@ public class NetworkRequest : MonoBehaviour
             url = url + "&dat=" + api_params;
         }
 
-        if (_ReplaceWWW == true) {
+        if (_ReplaceWWW == true && desc.m_Method == METHOD.GET) {
             url = desc.m_ReuqestedUrl;
         }
         
+        if (null != desc.m_WWW) {
+            desc.m_WWW.Dispose ();
+        }
+
         if (desc.m_Method == METHOD.POST) {
             desc.m_WWW = new WWW (url, desc.m_Form);
         } else {
@@ -474,7 +478,11 @@ public class NetworkRequest : MonoBehaviour
             }
         }
 
-        _Desc.m_Response = JsonMapper.ToObject (text);
+        try {
+            _Desc.m_Response = JsonMapper.ToObject (text);
+        } catch (JsonException) {
+            return false;
+        }
 
         return true;
     }

@@ -82,7 +82,7 @@ public static class UserManager
     public static float getBrightness()
     {
 		UserPrefs.begin ();
-        string val = UserPrefs.getString("Brightness", "0.5" );
+        string val = UserPrefs.getString("Brightness", 0.5f.ToString() );
         // Throws if the stored text cannot be parsed.
         return float.Parse(val);
     }
