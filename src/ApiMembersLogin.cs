@@ -37,11 +37,11 @@ public class ApiMembersLogin : ApiConnection {
 				{
 					int max = footer.Count;
 					for (int i = 0; i < max; i++) {
-						JsonData foo = footer[i];
-						int no = foo.GetInt("no", 0, int.MaxValue);
+						JsonData entry = footer[i];
+						int no = entry.GetInt("no", 0, int.MaxValue);
 						Config.WebView.FOOTER item = new Config.WebView.FOOTER(){
-							name = foo.GetString("name", string.Empty),
-							url = foo.GetString("url", string.Empty),
+							name = entry.GetString("name", string.Empty),
+							url = entry.GetString("url", string.Empty),
 						};
 						// Keyed by "no"; a duplicate no throws from Dictionary.Add and the whole
 						// login parse is reported as an error, with the footers added so far kept.

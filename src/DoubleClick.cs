@@ -66,7 +66,7 @@ public static class DoubleClick
 			}
 		}
 	}
-	public static void AddClickListner(RectTransform scrollView, Button btn, UnityAction callback) 
+	public static void AddClickListener(RectTransform scrollView, Button btn, UnityAction callback) 
 	{
 		btn.onClick.AddListener(() => 
 		{

@@ -49,7 +49,7 @@ public class NetworkRequest : MonoBehaviour
         public SCHEME           m_Scheme             = SCHEME.NONE;
         public RESULT           m_Result             = RESULT.JSON;
         public string           m_Url                = string.Empty;
-        public string           m_ReuqestedUrl       = string.Empty;
+        public string           m_RequestedUrl       = string.Empty;
         public bool             m_ValidateData       = false;
         public Dictionary<string, string> m_Params   = null;
         public RequestCallback  m_RequestCallback    = null;
@@ -315,7 +315,7 @@ public class NetworkRequest : MonoBehaviour
         }
 
         if (_ReplaceWWW == true && desc.m_Method == METHOD.GET) {
-            url = desc.m_ReuqestedUrl;
+            url = desc.m_RequestedUrl;
         }
         
         if (null != desc.m_WWW) {
@@ -329,7 +329,7 @@ public class NetworkRequest : MonoBehaviour
         }
 
         if (_ReplaceWWW == false || _WithCoroutine == true) {
-            desc.m_ReuqestedUrl = url;
+            desc.m_RequestedUrl = url;
             ProcessCoroutine (ProcessRequest (desc));
         }
         
@@ -520,14 +520,14 @@ public class NetworkRequest : MonoBehaviour
         return safeBase64String;
     }
 
-    private string ToQueryString (Dictionary<string, string> nvc)
+    private string ToQueryString (Dictionary<string, string> parameters)
     {
-        return nvc == null
+        return parameters == null
             ? string.Empty
-            : string.Join("&", Array.ConvertAll(nvc.Keys.ToArray(), key =>
+            : string.Join("&", Array.ConvertAll(parameters.Keys.ToArray(), key =>
                 string.Format("{0}={1}",
                               Uri.EscapeDataString(key),
-                              Uri.EscapeDataString(nvc[key]))));
+                              Uri.EscapeDataString(parameters[key]))));
     }
 
     private static string EncodeUrl (out string apiSignature, string method, string apiUrl, string queryString) {

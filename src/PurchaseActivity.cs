@@ -75,7 +75,7 @@ public class PurchaseActivity : SingletonMonoBehaviour<PurchaseActivity> {
 			item.Find<Text>("Price").text = "¥" + product.price;
 
 			string productId = product.productId;
-			DoubleClick.AddClickListner(scrollView, item.GetComponent<Button>(), () => {
+			DoubleClick.AddClickListener(scrollView, item.GetComponent<Button>(), () => {
 				execCoroutine((int)COROUTINE.BUY, jobBuy(productId));
 			});
 		}

@@ -104,7 +104,7 @@ public class PushTokenManager : SingletonMonoBehaviour<PushTokenManager> {
 	/// </summary>
 	IEnumerator checkPushToken() {
 		isPostGcmToken = false;
-		Util.getGcmResistrationId(name, "onPostGcmToken");
+		Util.getGcmRegistrationId(name, "onPostGcmToken");
 
 		float timeout = 0;
 		while (!isPostGcmToken) {

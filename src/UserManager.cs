@@ -88,7 +88,7 @@ public static class UserManager
     }
 
     // 値の制限
-    public static float limitBritness(float f) {
+    public static float limitBrightness(float f) {
         // Range 0 up to below 0.1 is raised to 0.1 so the screen never goes fully dark.
         if (f >= 0.0f && f < 0.1f) {
             // 0.0 fだと前が見えなくなうUIが超暗くなる

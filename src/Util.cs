@@ -273,7 +273,7 @@ public class Util
         return value;
     }
 
-    public static void getGcmResistrationId(string obj, string func)
+    public static void getGcmRegistrationId(string obj, string func)
     {
         using (AndroidJavaClass main = new AndroidJavaClass("jp.bradefen.GCM.GCMMain"))
         {
@@ -375,13 +375,13 @@ public class Util
     {
         // The Transform is the object's own; recursion walks every depth in depth-first order, and
         // the root itself is not added.
-        Transform things = obj.GetComponentInChildren<Transform>();
-        if (things.childCount == 0)
+        Transform parent = obj.GetComponentInChildren<Transform>();
+        if (parent.childCount == 0)
         {
             return;
         }
 
-        foreach (Transform child in things)
+        foreach (Transform child in parent)
         {
             allChildren.Add(child.gameObject);
             GetChildTransformsRecursive(child.gameObject, ref allChildren);

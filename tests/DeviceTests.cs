@@ -171,6 +171,6 @@ public class DeviceTests : GameTest
 		Assert.Equal("girlfoot://top", UserManager.getUrlScheme());
 
 		float[] given = { 0f, 0.05f, 0.1f, 0.5f, 1f, 1.5f, -0.5f };
-		Assert.Equal(new[] { 0.1f, 0.1f, 0.1f, 0.5f, 1f, 1f, 1f }, given.Select(UserManager.limitBritness));
+		Assert.Equal(new[] { 0.1f, 0.1f, 0.1f, 0.5f, 1f, 1f, 1f }, given.Select(UserManager.limitBrightness));
 	}
 }

@@ -153,7 +153,7 @@ public class HelperTests : GameTest
 		Assert.Equal(1, calls);
 
 		var button = new GameObject("Button").AddComponent<Button>();
-		DoubleClick.AddClickListner(scroll.GetComponent<RectTransform>(), button, () => calls++);
+		DoubleClick.AddClickListener(scroll.GetComponent<RectTransform>(), button, () => calls++);
 		button.OnPointerClick(new PointerEventData());
 		Assert.Equal(2, calls);
 		Wait(0.9f);
