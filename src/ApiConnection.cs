@@ -228,7 +228,7 @@ public class ApiConnection: CustomYieldInstruction, IDisposable
 				try 
 				{
 					// BadJsonErr.
-					JsonData response    = (JsonData)_Desc.m_Response;
+					JsonData response    = _Desc.m_Response;
 					JsonData _sys        = response["_sys"];
 					m_ErrorCode          = _sys.GetInt("result");
 					m_ErrorTitle         = "通信エラーが発生しました";

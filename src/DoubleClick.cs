@@ -24,7 +24,7 @@ public static class DoubleClick
 	{
 		// A tap within 0.8 s of the last accepted one counts as a double tap. With the last tap at
 		// 10.0, a tap at 10.5 gives true and one at 10.9 gives false.
-		return (clickTime == 0 || (Time.time - clickTime) > 0.8f) ? false : true;
+		return !(clickTime == 0 || (Time.time - clickTime) > 0.8f);
 	}
 	//----------------------------------------------
 

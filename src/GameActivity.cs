@@ -142,7 +142,7 @@ public class GameActivity : SingletonMonoBehaviour<GameActivity>
 		if (SingletonMonoBehaviour<TitleActivity>.instance != null) {
 			DestroyImmediate(SingletonMonoBehaviour<TitleActivity>.instance.gameObject);
 		}
-		var title = PrefabUtil.Create("Prefab/ActivityTitle", this.transform.parent, false);
+		PrefabUtil.Create("Prefab/ActivityTitle", this.transform.parent, false);
 
 		mDeleteScenePrefab += () => {
 			if (SingletonMonoBehaviour<TitleActivity>.instance != null) {
@@ -262,7 +262,7 @@ public class GameActivity : SingletonMonoBehaviour<GameActivity>
 					break;
 
 				case DISP_FOOTER.Tutorial:
-					TrsFooterBtn[i].GetComponent<Button>().interactable = (i==0) ? true : false;
+					TrsFooterBtn[i].GetComponent<Button>().interactable = (i==0);
 					break;
 				}
 			}
@@ -407,7 +407,7 @@ public class GameActivity : SingletonMonoBehaviour<GameActivity>
 			{
 				// チュートリアル判定
 				Uri uri = new Uri(url);
-				isSceneTutorial = (uri.LocalPath.IndexOf("/tutorials") == 0 ? true : false);
+				isSceneTutorial = (uri.LocalPath.IndexOf("/tutorials") == 0);
 			}
 		}
 	}

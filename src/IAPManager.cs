@@ -215,7 +215,6 @@ public class IAPManager : SingletonMonoBehaviour<IAPManager>, IStoreListener {
 						item.price = obj.price;
 						item.amount = obj.amount;
 						this.products.Add(item);
-						item = null;
 					}
 				}
 			}

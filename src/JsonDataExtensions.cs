@@ -137,7 +137,7 @@ public static class JsonDataExtensions
 		}
 		
 		// Only real JSON booleans are accepted. The number 1 or the string "true" gives err.
-		if ((bool)json [key].IsBoolean) 
+		if (json [key].IsBoolean) 
 		{
 			return (bool)json [key];
 		} 

@@ -295,13 +295,12 @@ public class NetworkRequest : MonoBehaviour
 
         string queryString_str = ToQueryString (desc.m_Params);
         string method_str = (desc.m_Method == METHOD.POST) ? "POST" : "GET";
-        string api_url_str = url; // http://...
         string signature_str;
         string api_params
             = EncodeUrl (
                 out signature_str,
                 method_str,
-                api_url_str,
+                url,
                 queryString_str
             );
 
@@ -512,12 +511,11 @@ public class NetworkRequest : MonoBehaviour
 
     private static string SafeBase64String(string unsafeBase64String)
     {
-        var safeBase64String =
+        return
             unsafeBase64String
                 .Replace('+', '-')
                 .Replace('/', '_')
                 .Replace('=', '.');
-        return safeBase64String;
     }
 
     private string ToQueryString (Dictionary<string, string> parameters)

@@ -37,9 +37,7 @@ public class Util
         MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
         byte[] encArray = md5.ComputeHash(txtArray);
         // Lowercase hex with dashes removed, 32 characters.
-        string md5str = System.BitConverter.ToString(encArray).ToLower().Replace("-", string.Empty);
-        
-        return md5str;
+        return System.BitConverter.ToString(encArray).ToLower().Replace("-", string.Empty);
     }
 
     public static string getStreamingAssetsPath(string path)
@@ -180,7 +178,7 @@ public class Util
             }
         }
         // 600dp smallest width is the usual Android tablet boundary.
-        return (value >= 600 ? true : false);
+        return value >= 600;
     }
 
     /* 画面解像度の取得 */
@@ -453,7 +451,7 @@ public class Util
         return new Rect(
                 new Vector2(0, 0),
                 new Vector2(
-                    (float)Screen.width,
+                    Screen.width,
                     Screen.height * 1.1f
                 ));
     }
@@ -489,7 +487,7 @@ public class Util
     {
         Matrix4x4 matrix = _Transform.localToWorldMatrix;
         // Column 3 of the matrix is the world position; z is dropped.
-        Vector2 v = (Vector2)matrix.GetColumn(3);
+        Vector2 v = matrix.GetColumn(3);
 
         if (_ScreenRect.Contains(v))
         {
@@ -512,8 +510,7 @@ public class Util
     /// 明るさの取得
     /// </summary>
     public static float GetBrightness() {
-        var brightness = mUtilPackage.CallStatic<float>("GetBrightness");
-        return brightness;
+        return mUtilPackage.CallStatic<float>("GetBrightness");
     }
 
     /* クロスビルド用 */

@@ -108,7 +108,7 @@ namespace UnityEngine.UI {
 	            if(Input.touchCount > 0) {
 	                if(Input.touches[0].phase == TouchPhase.Began) {
 	                    // ボタン
-	                    isEnableClick = isScrollNow ? false : true;
+	                    isEnableClick = !isScrollNow;
 	                }
 			    }
 			}
