@@ -19,7 +19,7 @@ public class ApiMembersLogin : ApiConnection {
 
 		// Error code 1 means success. hasErrorNo is true when the server returned an error code,
 		// false when parsing the response failed.
-		if (GetErrorCode() == 1) {
+		if (GetErrorCode() == (int)RESULT.API_OK) {
 			try {
 				JsonData json = GetJsonData();
 

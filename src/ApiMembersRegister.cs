@@ -27,7 +27,7 @@ public class ApiMembersRegister : ApiConnection {
 		mRes = new Response();
 
 		// Only success or failure is reported; error code 1 means success.
-		mRes.isError = (GetErrorCode() != 1);
+		mRes.isError = (GetErrorCode() != (int)RESULT.API_OK);
 	}
 	/// <summary>データ解析</summary>
 	public Response res {

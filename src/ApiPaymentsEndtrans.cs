@@ -26,7 +26,7 @@ public class ApiPaymentsEndtrans : ApiConnection
 		
 		// money is overwritten before completed is read, so the balance updates even when the
 		// server reports the purchase as not completed.
-		if (GetErrorCode() == 1) {
+		if (GetErrorCode() == (int)RESULT.API_OK) {
 			try {
 				JsonData json = GetJsonData();
 

@@ -19,7 +19,7 @@ public class ApiPaymentsProductList : ApiConnection
 		// products is never null, so callers can read Count even after a failure.
 		mRes.products = new List<Product>();
 		
-		if (GetErrorCode() == 1) {
+		if (GetErrorCode() == (int)RESULT.API_OK) {
 			try {
 				JsonData json = GetJsonData();
 

@@ -25,7 +25,7 @@ public class ApiSettingsGetPlayer : ApiConnection
 	private void Convert() {
 		mRes = new Response();
 
-		if (GetErrorCode() == 1) {
+		if (GetErrorCode() == (int)RESULT.API_OK) {
 			try {
 				JsonData json = GetJsonData();
 

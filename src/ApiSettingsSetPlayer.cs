@@ -27,7 +27,7 @@ public class ApiSettingsSetPlayer : ApiConnection
 	{
 		mRes = new ApiSettingsGetPlayer.Response();
 
-		if (GetErrorCode() == 1)
+		if (GetErrorCode() == (int)RESULT.API_OK)
 		{
 			try
 			{

@@ -496,7 +496,7 @@ public class GameActivity : SingletonMonoBehaviour<GameActivity>
 		case "footerBadge":
 			{
 				int idx = JsonDataExtensions.GetInt(json, "id", 0);
-				if (1 <= idx  &&  idx <= 5) {
+				if (1 <= idx  &&  idx <= MAX_FOOTER_BTN) {
 					int count = JsonDataExtensions.GetInt(json, "cnt", 0);
 					var badge = TrsFooterBtn[idx-1].Find<Badge>("Badge");
 					badge.Count = count;

@@ -171,7 +171,7 @@ public class IAPManager : SingletonMonoBehaviour<IAPManager>, IStoreListener {
 		// the store never came up.
 		while (IAPManager.instance.isActive) {
 			timeout += Time.deltaTime;
-			if (timeout > 20f) {
+			if (timeout > Constant.TimeOut.IAP) {
 				break;
 			}
 			yield return null;

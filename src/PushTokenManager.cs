@@ -109,7 +109,7 @@ public class PushTokenManager : SingletonMonoBehaviour<PushTokenManager> {
 		float timeout = 0;
 		while (!isPostGcmToken) {
 			timeout += Time.deltaTime;
-			if (timeout > 20f) {
+			if (timeout > Constant.TimeOut.PUSH_TOKEN) {
 				break;
 			}
 			yield return null;
