@@ -76,7 +76,7 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager> {
 	// =============================================================================
 	// BGM管理
 	// =============================================================================
-	/// <summary>【指定方法追加】BGM再生</summary>
+	/// <summary>BGM再生</summary>
 	public void playBgm(string bgmName, bool isSameCheckThrough = false) {
 		// 文字列から指定されたenumの値に紐づけられた文字列を取得できれば再生
 		if (bgmName.Contains<BGM>()) {
